@@ -32,7 +32,7 @@ namespace Selvera.SharedComponents.Interfaces
         bool CanICreate(int folderID, string objectType);
         bool CanIModify(int folderID, string objectType);
         bool CanIDelete(int folderID, string objectType);
-        int GetFolders([MarshalAs(UnmanagedType.LPArray)] out Selvera.SharedComponents.DataSecurity.StructFolder[] folders);
+        int GetFolders([MarshalAs(UnmanagedType.LPArray)] out StructFolder_v4_5_0_x[] folders);
         int Refresh();
     }
 }

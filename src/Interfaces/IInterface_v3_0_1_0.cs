@@ -127,4 +127,47 @@ namespace Selvera.SharedComponents.Interfaces
 		void Initialize(out bool returnVal, EnumDBType_v3_0_1_0 dbType, string connectionStr, out int hresult);
 		void Finalize(out int hresult);
 	}
+
+	[ComVisible(true)]
+	[GuidAttribute("3C75FF1E-A949-44FE-A255-B074E1D23FB7")]
+	public interface IAdmin_v3_0_1_0
+	{
+	}
+
+	[ComVisible(true)]
+	[GuidAttribute("24AF9062-6DDF-445B-963A-452570223481")]
+	public interface IDataSecurityAdmin_v3_0_1_0
+	{
+		bool ManageUser(IAdmin_v3_0_1_0 iAdmin, string culture, bool startNewUser, bool passwordRequired);
+	}
+
+	/// <summary>
+	/// The connection string is an ODBC connection string.
+	/// </summary>
+	[ComVisible(true)]
+	[GuidAttribute("F0CA9952-54AA-4E97-BE43-8F6D3DDB06A0")]
+	public enum EnumDBType_v3_0_1_0
+	{
+		Odbc
+	}
+
+	[ComVisible(true)]
+	[GuidAttribute("DF11C204-C2E2-4FC1-A6E2-7D5C27AF3489")]
+	public enum EnumPermissionRequest_v3_0_1_0
+	{
+		Denied,
+		Granted
+	}
+
+	[Flags]
+	[ComVisible(true)]
+	[GuidAttribute("1840FF34-E20F-4081-AC5E-D218B9EBBDC1")]
+	public enum EnumFolderPermission_v3_0_1_0
+	{
+		None = 0,
+		View = 1,
+		Create = 2,
+		Modify = 4,
+		Delete = 8
+	}
 }

@@ -27,4 +27,16 @@ namespace Selvera.SharedComponents.Interfaces
         /// </summary>
         public EnumPermission_v4_5_0_x Permission;
     }
+
+    [Flags]
+    [ComVisible(true)]
+    [GuidAttribute("603549A9-A753-4CF1-8C4D-7FC744079882")]
+    public enum EnumPermission_v4_5_0_x
+    {
+        None = 0,
+        View = 1,
+        Create = 2,
+        Modify = 4,
+        Delete = 8
+    }
 }
