@@ -13,6 +13,8 @@ namespace Selvera.SharedComponents.Interfaces
 	{
 		[ComVisible(false)]
 		internal DataSecurity.Services services = new DataSecurity.Services();
+		StructUser_v3_0_1_0[] iteratedUsers = new StructUser_v3_0_1_0[0];
+		StructFolder_v3_0_1_0[] iteratedFolders = new StructFolder_v3_0_1_0[0];
 		int userIndex;
 		int folderIndex;
 
@@ -85,19 +87,20 @@ namespace Selvera.SharedComponents.Interfaces
 
 		public void GetUsersIterator()
 		{
+			int size;
+			GetUsers(out iteratedUsers, out size);
 			userIndex = 0;
 		}
 
 		public bool GetNextUser(out int userId, out String userName, out String password, out bool isAdministrator)
 		{
-			StructUser_v3_0_1_0[] users;
-			GetUsers(out users, out userId);
-			var user = userIndex < users.Length ? users[userIndex++] : new StructUser_v3_0_1_0();
+			var found = userIndex < iteratedUsers.Length;
+			var user = found ? iteratedUsers[userIndex++] : new StructUser_v3_0_1_0();
 			userId = user.userId;
 			userName = user.userName;
 			password = user.password;
 			isAdministrator = user.isAdmin;
-			return userName != null;
+			return found;
 		}
 
 		public void GetUserFolders([MarshalAs(UnmanagedType.LPArray)] out StructFolder_v3_0_1_0[] folders, out int size)
@@ -108,19 +111,20 @@ namespace Selvera.SharedComponents.Interfaces
 
 		public void GetUserFolderIterator()
 		{
+			int size;
+			GetUserFolders(out iteratedFolders, out size);
 			folderIndex = 0;
 		}
 
 		public bool GetNextUserFolder(out int parentId, out int folderId, out String folderName, out EnumFolderPermission_v3_0_1_0 permission)
 		{
-			StructFolder_v3_0_1_0[] folders;
-			GetUserFolders(out folders, out folderId);
-			var folder = folderIndex < folders.Length ? folders[folderIndex++] : new StructFolder_v3_0_1_0();
+			var found = folderIndex < iteratedFolders.Length;
+			var folder = found ? iteratedFolders[folderIndex++] : new StructFolder_v3_0_1_0();
 			parentId = folder.ParentId;
 			folderId = folder.FolderId;
 			folderName = folder.FolderName;
 			permission = folder.Permission;
-			return folderName != null;
+			return found;
 		}
 
 		public void Refresh()
