@@ -10,7 +10,7 @@ namespace Selvera.SharedComponents
 {
     static class ExtensionMethods
     {
-        internal static void AddConsoleListener(this TraceListenerCollection obj)
+        internal static void AddConsoleListener(this TraceListenerCollection listeners)
         {
             // The collection argument is ignored here; the check and the add always act on
             // Trace.Listeners, so at most one console listener is ever added.
@@ -21,13 +21,13 @@ namespace Selvera.SharedComponents
             Trace.Listeners.Add(new ConsoleTraceListener());
         }
 
-        internal static void RemoveConsoleListener(this TraceListenerCollection obj)
+        internal static void RemoveConsoleListener(this TraceListenerCollection listeners)
         {
             // A copy is taken first because removing from the live collection while enumerating it
             // would throw.
             foreach (var item in Trace.Listeners.Cast<TraceListener>().ToArray())
             {
-                if (item is ConsoleTraceListener) obj.Remove(item as TraceListener);
+                if (item is ConsoleTraceListener) listeners.Remove(item);
             }
         }
 

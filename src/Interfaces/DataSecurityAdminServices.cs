@@ -54,8 +54,7 @@ namespace Selvera.SharedComponents.Interfaces
             {
                 // The native function pointer is wrapped as a managed delegate; the pointer must
                 // be non-null and match the delegate's signature.
-                var pProcess = new IntPtr(value);
-                this.services.GroupNewCallback = Marshal.GetDelegateForFunctionPointer(pProcess,
+                this.services.GroupNewCallback = Marshal.GetDelegateForFunctionPointer(new IntPtr(value),
                     typeof(DataSecurity.GroupNewDelegate)) as DataSecurity.GroupNewDelegate;
             }
         }
@@ -65,8 +64,7 @@ namespace Selvera.SharedComponents.Interfaces
             get { return null; }
             set
             {
-                var pProcess = new IntPtr(value);
-                this.services.GroupPropertiesCallback = Marshal.GetDelegateForFunctionPointer(pProcess,
+                this.services.GroupPropertiesCallback = Marshal.GetDelegateForFunctionPointer(new IntPtr(value),
                     typeof(DataSecurity.GroupPropertiesDelegate)) as DataSecurity.GroupPropertiesDelegate;
             }
         }
@@ -76,8 +74,7 @@ namespace Selvera.SharedComponents.Interfaces
             get { return null; }
             set
             {
-                var pProcess = new IntPtr(value);
-                this.services.GroupDeleteCallback = Marshal.GetDelegateForFunctionPointer(pProcess,
+                this.services.GroupDeleteCallback = Marshal.GetDelegateForFunctionPointer(new IntPtr(value),
                     typeof(DataSecurity.GroupDeleteDelegate)) as DataSecurity.GroupDeleteDelegate;
             }
         }
@@ -87,8 +84,7 @@ namespace Selvera.SharedComponents.Interfaces
             get { return null; }
             set
             {
-                var pProcess = new IntPtr(value);
-                this.services.UserNewCallback = Marshal.GetDelegateForFunctionPointer(pProcess,
+                this.services.UserNewCallback = Marshal.GetDelegateForFunctionPointer(new IntPtr(value),
                     typeof(DataSecurity.UserNewDelegate)) as DataSecurity.UserNewDelegate;
             }
         }
@@ -98,8 +94,7 @@ namespace Selvera.SharedComponents.Interfaces
             get { return null; }
             set
             {
-                var pProcess = new IntPtr(value);
-                this.services.UserPropertiesCallback = Marshal.GetDelegateForFunctionPointer(pProcess,
+                this.services.UserPropertiesCallback = Marshal.GetDelegateForFunctionPointer(new IntPtr(value),
                     typeof(DataSecurity.UserPropertiesDelegate)) as DataSecurity.UserPropertiesDelegate;
             }
         }
@@ -109,8 +104,7 @@ namespace Selvera.SharedComponents.Interfaces
             get { return null; }
             set
             {
-                var pProcess = new IntPtr(value);
-                this.services.UserDeleteCallback = Marshal.GetDelegateForFunctionPointer(pProcess,
+                this.services.UserDeleteCallback = Marshal.GetDelegateForFunctionPointer(new IntPtr(value),
                     typeof(DataSecurity.UserDeleteDelegate)) as DataSecurity.UserDeleteDelegate;
             }
         }
