@@ -46,17 +46,17 @@ namespace Selvera.SharedComponents.Interfaces
 
 		public EnumPermissionRequest_v3_0_1_0 CanICreate(int parentFolderID, string objectType)
 		{
-			return Request(parentFolderID, objectType, 2);
+			return Request(parentFolderID, objectType, EnumPermission_v4_5_0_x.Create);
 		}
 
 		public EnumPermissionRequest_v3_0_1_0 CanIModify(int parentFolderID, string objectType)
 		{
-			return Request(parentFolderID, objectType, 4);
+			return Request(parentFolderID, objectType, EnumPermission_v4_5_0_x.Modify);
 		}
 
 		public EnumPermissionRequest_v3_0_1_0 CanIDelete(int parentFolderID, string objectType)
 		{
-			return Request(parentFolderID, objectType, 8);
+			return Request(parentFolderID, objectType, EnumPermission_v4_5_0_x.Delete);
 		}
 
 		public void GetObjectTypePermission(string objectType, out bool view, out bool create, out bool modify, out bool del)
@@ -132,22 +132,22 @@ namespace Selvera.SharedComponents.Interfaces
 			services.RefreshCache();
 		}
 
-		EnumPermissionRequest_v3_0_1_0 Request(int folderId, string objectType, int bit)
+		EnumPermissionRequest_v3_0_1_0 Request(int folderId, string objectType, EnumPermission_v4_5_0_x permission)
 		{
-			return Can(folderId, objectType, bit) ? EnumPermissionRequest_v3_0_1_0.Granted : EnumPermissionRequest_v3_0_1_0.Denied;
+			return Can(folderId, objectType, permission) ? EnumPermissionRequest_v3_0_1_0.Granted : EnumPermissionRequest_v3_0_1_0.Denied;
 		}
 
-		bool Can(int folderId, string objectType, int bit)
+		bool Can(int folderId, string objectType, EnumPermission_v4_5_0_x permission)
 		{
-			return (services.GetPermission(folderId, objectType) & bit) != 0;
+			return (services.GetPermission(folderId, objectType) & (int)permission) != 0;
 		}
 
 		static void Flags(int mask, out bool view, out bool create, out bool modify, out bool del)
 		{
-			view = (mask & 1) != 0;
-			create = (mask & 2) != 0;
-			modify = (mask & 4) != 0;
-			del = (mask & 8) != 0;
+			view = (mask & (int)EnumPermission_v4_5_0_x.View) != 0;
+			create = (mask & (int)EnumPermission_v4_5_0_x.Create) != 0;
+			modify = (mask & (int)EnumPermission_v4_5_0_x.Modify) != 0;
+			del = (mask & (int)EnumPermission_v4_5_0_x.Delete) != 0;
 		}
 
 		// For the Ex members: hresult is 0, or the exception's HRESULT.
@@ -328,22 +328,22 @@ namespace Selvera.SharedComponents.Interfaces
 
 		bool IDataSecurityClient_v4_5_0_x.CanIView(int folderID, string objectType)
 		{
-			return Can(folderID, objectType, 1);
+			return Can(folderID, objectType, EnumPermission_v4_5_0_x.View);
 		}
 
 		bool IDataSecurityClient_v4_5_0_x.CanICreate(int folderID, string objectType)
 		{
-			return Can(folderID, objectType, 2);
+			return Can(folderID, objectType, EnumPermission_v4_5_0_x.Create);
 		}
 
 		bool IDataSecurityClient_v4_5_0_x.CanIModify(int folderID, string objectType)
 		{
-			return Can(folderID, objectType, 4);
+			return Can(folderID, objectType, EnumPermission_v4_5_0_x.Modify);
 		}
 
 		bool IDataSecurityClient_v4_5_0_x.CanIDelete(int folderID, string objectType)
 		{
-			return Can(folderID, objectType, 8);
+			return Can(folderID, objectType, EnumPermission_v4_5_0_x.Delete);
 		}
 
 		int IDataSecurityClient_v4_5_0_x.GetFolders([MarshalAs(UnmanagedType.LPArray)] out StructFolder_v4_5_0_x[] folders)
